@@ -1,0 +1,21 @@
+#pragma warning disable 1591
+using System;
+
+namespace JetBrains.Annotations
+{
+    /// <summary>
+    /// Marker attributes kept local to the assembly so parameter annotations compile without an
+    /// external annotations package.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter)]
+    sealed class InvokerParameterNameAttribute : Attribute
+    {
+        public InvokerParameterNameAttribute() { }
+    }
+    [AttributeUsage(AttributeTargets.Parameter)]
+    sealed class NoEnumerationAttribute : Attribute
+    {
+        public NoEnumerationAttribute() { }
+    }
+}
+#pragma warning restore 1591
