@@ -17,5 +17,15 @@ namespace JetBrains.Annotations
     {
         public NoEnumerationAttribute() { }
     }
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method | AttributeTargets.ReturnValue)]
+    sealed class NotNullAttribute : Attribute
+    {
+        public NotNullAttribute() { }
+    }
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method | AttributeTargets.ReturnValue)]
+    sealed class CanBeNullAttribute : Attribute
+    {
+        public CanBeNullAttribute() { }
+    }
 }
 #pragma warning restore 1591

@@ -113,7 +113,7 @@ public static class ZenPropertyExtensions
     }
 
     internal static bool IsCompatibleWithValueGeneration(
-        [NotNull] IReadOnlyProperty property)
+        [NotNull] this IReadOnlyProperty property)
     {
         if (!property.ClrType.IsInteger())
         {

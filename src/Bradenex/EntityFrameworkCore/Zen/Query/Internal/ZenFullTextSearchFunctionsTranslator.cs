@@ -78,8 +78,8 @@ public class ZenFullTextSearchFunctionsTranslator : IMethodCallTranslator
             var searchFor = _sqlExpressionFactory.ApplyTypeMapping(arguments[2], stringComparison);
             var functionParameters = new List<SqlExpression>
             {
-                foundColumn,
-                searchFor
+                searchFor,
+                foundColumn
             };
             // The result is typed as int and marked as never null.
             return _sqlExpressionFactory.Function(functionName, functionParameters, false, new[] { false }, typeof(int));

@@ -22,14 +22,20 @@ public class ZenQuerySqlGenerator(QuerySqlGeneratorDependencies dependencies) : 
 {
     protected override void GenerateLimitOffset(SelectExpression selectExpression)
     {
-        // OFFSET is written only inside the Limit branch, so Skip without Take emits no paging
-        // clause at all.
-        if (selectExpression.Limit is not null)
+        // OFFSET follows a LIMIT, so Skip without Take is written with the largest row count.
+        if (selectExpression.Limit is not null || selectExpression.Offset is not null)
         {
             // The clause starts on its own line. For example, Skip(20).Take(10) gives "LIMIT 10
             // OFFSET 20", or parameter placeholders in place of the numbers.
             Sql.AppendLine().Append("LIMIT ");
-            Visit(selectExpression.Limit);
+            if (selectExpression.Limit is not null)
+            {
+                Visit(selectExpression.Limit);
+            }
+            else
+            {
+                Sql.Append(int.MaxValue.ToString());
+            }
 
             if (selectExpression.Offset is not null)
             {

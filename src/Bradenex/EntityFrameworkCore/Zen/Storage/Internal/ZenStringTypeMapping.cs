@@ -37,6 +37,35 @@ namespace Bradenex.EntityFrameworkCore.Zen.Storage.Internal {
         /// <summary>
         /// Initializes a new instance of the <see cref="ZenStringTypeMapping" /> class.
         /// </summary>
+        /// <param name="storeType">The store type; when none is given it follows from the facets.</param>
+        /// <param name="unicode">if set to <c>true</c> [unicode].</param>
+        /// <param name="size">The size.</param>
+        /// <param name="fixedLength">if set to <c>true</c> [fixed length].</param>
+        /// <param name="sqlDbType">Psql datatype.</param>
+        /// <param name="storeTypePostfix">A value indicating how the store type should be modified to accommodate facets.</param>
+        public ZenStringTypeMapping(
+            string storeType,
+            bool unicode = false,
+            int? size = null,
+            bool fixedLength = false,
+            PsqlDbType? sqlDbType = null,
+            StoreTypePostfix storeTypePostfix = StoreTypePostfix.Size)
+            : this(
+                new RelationalTypeMapping.RelationalTypeMappingParameters(
+                    new CoreTypeMapping.CoreTypeMappingParameters(typeof(string)),
+                    string.IsNullOrEmpty(storeType) ? GetStoreName(unicode, fixedLength) : storeType,
+                    storeTypePostfix,
+                    GetDbType(unicode, fixedLength),
+                    unicode,
+                    size,
+                    fixedLength),
+                sqlDbType)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ZenStringTypeMapping" /> class.
+        /// </summary>
         /// <param name="parameters">RelationalTypeMappingParameters instance.</param>
         /// <param name="sqlDbType">Psql datatype.</param>
         protected ZenStringTypeMapping(

@@ -1,0 +1,218 @@
+// Stand-in for the Zen ADO.NET client (Pervasive.Data.SqlClient) and engine, on Microsoft.Data.Sqlite.
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
+
+namespace Pervasive.Data.SqlClient;
+
+/// <summary>
+/// The engine side of the stand-in: the Zen statements and functions that the provider writes,
+/// carried out on SQLite. It runs the provider's own SQL; it is no general Zen emulator.
+/// </summary>
+internal static class ZenEngine
+{
+    private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
+
+    // A SQL string literal or NULL, as a catalog function's argument.
+    private const string Argument = @"\s*('(?:[^']|'')*'|NULL)\s*";
+
+    private const string DateTimeFormat = "yyyy-MM-dd HH:mm:ss.FFFFFFF";
+
+    /// <summary>
+    /// CREATE DATABASE and DROP DATABASE, which make and remove the database's file. Returns false
+    /// for any other statement.
+    /// </summary>
+    public static bool RunDatabaseStatement(PsqlConnection connection, string sql)
+    {
+        var create = Regex.Match(sql, @"^\s*CREATE\s+DATABASE\s+""([^""]+)""(?:\s+DICTIONARY_PATH\s+'((?:[^']|'')*)')?\s*;?\s*$", Options);
+        if (create.Success)
+        {
+            var directory = create.Groups[2].Success ? create.Groups[2].Value.Replace("''", "'") : connection.Directory;
+            var path = PsqlConnection.FilePath(directory, create.Groups[1].Value);
+            if (File.Exists(path))
+            {
+                throw new PsqlException(-3399, $"The database '{create.Groups[1].Value}' already exists.");
+            }
+
+            Directory.CreateDirectory(directory);
+            using var file = new SqliteConnection($"Data Source={path};Pooling=False");
+            file.Open();
+            return true;
+        }
+
+        var drop = Regex.Match(sql, @"^\s*DROP\s+DATABASE\s+""([^""]+)""\s+DELETE\s+FILES\s*;?\s*$", Options);
+        if (drop.Success)
+        {
+            var path = PsqlConnection.FilePath(connection.Directory, drop.Groups[1].Value);
+            if (!File.Exists(path))
+            {
+                throw new PsqlException(-3398, $"The database '{drop.Groups[1].Value}' does not exist.");
+            }
+
+            SqliteConnection.ClearAllPools();
+            File.Delete(path);
+            return true;
+        }
+
+        return false;
+    }
+
+    /// <summary>
+    /// Zen SQL to SQLite SQL.
+    /// </summary>
+    public static string ToSqlite(string sql)
+    {
+        sql = Regex.Replace(sql, "@@IDENTITY", "zen_last_identity()", Options);
+        sql = Regex.Replace(sql, "@@ROWCOUNT", "changes()", Options);
+        sql = Regex.Replace(sql, @"!!(\w+)!!", "@$1");
+
+        // Keywords that Zen takes as function arguments become strings for the functions below.
+        sql = Regex.Replace(sql, @"\b(DATEADD|DATEDIFF)\s*\(\s*(\w+)\s*,", "$1('$2',", Options);
+        sql = Regex.Replace(sql, @"(?<=,\s*)SQL_\w+(?=\s*\))", "'$0'", Options);
+
+        sql = Regex.Replace(
+            sql,
+            @"DBO\.FSQLTABLES\(" + Argument + "," + Argument + "," + Argument + @"\)",
+            m => $"""
+                (SELECT name AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'TABLE' END AS TABLE_TYPE
+                 FROM sqlite_master
+                 WHERE type IN ('table', 'view') AND name NOT LIKE 'sqlite%'
+                   AND ({m.Groups[2].Value} IS NULL OR name = {m.Groups[2].Value})
+                   AND ({m.Groups[3].Value} IS NULL OR upper(type) = {m.Groups[3].Value}))
+                """,
+            Options);
+
+        // An identity column numbers itself when an insert leaves it out.
+        sql = Regex.Replace(
+            sql,
+            @"CREATE\s+TABLE\s+""(?<table>[^""]+)""\s*\((?<body>(?:[^;'""]|'[^']*'|""[^""]*"")*)",
+            m => m.Value.Replace(m.Groups["body"].Value, Regex.Replace(
+                m.Groups["body"].Value,
+                @"""(?<column>[^""]+)""\s+(?<type>SMALLIDENTITY|BIGIDENTITY|IDENTITY)\b",
+                c => $"{c.Value} DEFAULT (zen_identity('{Escape(m.Groups["table"].Value)}', '{Escape(c.Groups["column"].Value)}'))",
+                Options)),
+            Options);
+
+        // PARTIAL and NOT MODIFIABLE are kept in the index's text, where the catalog reads them.
+        sql = Regex.Replace(
+            sql,
+            @"CREATE\s+(UNIQUE\s+)?(PARTIAL\s+)?(NOT\s+MODIFIABLE\s+)?INDEX\b",
+            m => $"CREATE {m.Groups[1].Value}INDEX /* {m.Groups[2].Value}{m.Groups[3].Value}*/",
+            Options);
+        sql = Regex.Replace(sql, @"DROP\s+INDEX\s+""[^""]+""\s*\.\s*(""[^""]+"")", "DROP INDEX $1", Options);
+
+        return sql;
+    }
+
+    public static string ToSqliteParameterName(string name)
+        => name.Length > 4 && name.StartsWith("!!") && name.EndsWith("!!") ? "@" + name[2..^2] : name;
+
+    /// <summary>
+    /// The Zen functions that the provider writes and SQLite lacks, on every opened connection.
+    /// </summary>
+    public static void RegisterFunctions(PsqlConnection connection)
+    {
+        var sqlite = connection.Sqlite;
+
+        sqlite.CreateFunction("zen_identity", (string table, string column) =>
+        {
+            using var command = sqlite.CreateCommand();
+            command.Transaction = connection.Transaction?.Inner;
+            command.CommandText = $"""SELECT IFNULL(MAX("{column}"), 0) + 1 FROM "{table}" """;
+            return connection.LastIdentity = (long)command.ExecuteScalar();
+        });
+        sqlite.CreateFunction("zen_last_identity", () => connection.LastIdentity);
+
+        sqlite.CreateFunction("POSITION", (string find, string text) =>
+            find == null || text == null ? (long?)null : text.IndexOf(find, StringComparison.Ordinal) + 1);
+        sqlite.CreateFunction("ISDATE", (string text) =>
+            text != null && DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out _) ? 1L : 0L);
+        sqlite.CreateFunction("NEWID", () => Guid.NewGuid().ToByteArray());
+        sqlite.CreateFunction("CONVERT", (object value, string type) => IsNull(value) ? null : ConvertTo(value, type));
+
+        sqlite.CreateFunction("NOW", () => DateTime.Now.ToString(DateTimeFormat, CultureInfo.InvariantCulture));
+        sqlite.CreateFunction("YEAR", (object date) => IsNull(date) ? (long?)null : ParseDate(date).Year);
+        sqlite.CreateFunction("MONTH", (object date) => IsNull(date) ? (long?)null : ParseDate(date).Month);
+        sqlite.CreateFunction("DAYOFMONTH", (object date) => IsNull(date) ? (long?)null : ParseDate(date).Day);
+        sqlite.CreateFunction("DATEADD", (string part, object number, object date) =>
+            IsNull(number) || IsNull(date)
+                ? null
+                : DateAdd(part, Convert.ToInt32(number, CultureInfo.InvariantCulture), ParseDate(date)).ToString(DateTimeFormat, CultureInfo.InvariantCulture));
+        sqlite.CreateFunction("DATEDIFF", (string part, object start, object end) =>
+            IsNull(start) || IsNull(end) ? (long?)null : DateDiff(part, ParseDate(start), ParseDate(end)));
+
+        sqlite.CreateFunction("LEFT", (string text, object length) =>
+            text == null || IsNull(length) ? null : text[..Math.Min(text.Length, Convert.ToInt32(length, CultureInfo.InvariantCulture))]);
+        sqlite.CreateFunction("RIGHT", (string text, object length) =>
+            text == null || IsNull(length) ? null : text[Math.Max(0, text.Length - Convert.ToInt32(length, CultureInfo.InvariantCulture))..]);
+
+        sqlite.CreateFunction("CEILING", (object value) => IsNull(value) ? (double?)null : Math.Ceiling(ToDouble(value)));
+        sqlite.CreateFunction("FLOOR", (object value) => IsNull(value) ? (double?)null : Math.Floor(ToDouble(value)));
+        sqlite.CreateFunction("POWER", (object x, object y) => IsNull(x) || IsNull(y) ? (double?)null : Math.Pow(ToDouble(x), ToDouble(y)));
+        sqlite.CreateFunction("SQRT", (object value) => IsNull(value) ? (double?)null : Math.Sqrt(ToDouble(value)));
+    }
+
+    private static object ConvertTo(object value, string type)
+    {
+        switch (type.ToUpperInvariant())
+        {
+            case "SQL_CHAR":
+            case "SQL_VARCHAR":
+            case "SQL_WCHAR":
+            case "SQL_WVARCHAR":
+                return value switch
+                {
+                    byte[] { Length: 16 } bytes => new Guid(bytes).ToString(),
+                    byte[] bytes => Convert.ToHexString(bytes),
+                    _ => Convert.ToString(value, CultureInfo.InvariantCulture)
+                };
+            case "SQL_SMALLINT":
+            case "SQL_INTEGER":
+                return (long)Convert.ToInt32(value, CultureInfo.InvariantCulture);
+            case "SQL_BIGINT":
+                return Convert.ToInt64(value, CultureInfo.InvariantCulture);
+            case "SQL_REAL":
+            case "SQL_FLOAT":
+            case "SQL_DOUBLE":
+                return ToDouble(value);
+            case "SQL_DECIMAL":
+            case "SQL_NUMERIC":
+                return Convert.ToDecimal(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+            default:
+                throw new ArgumentException($"CONVERT to '{type}' is not known.");
+        }
+    }
+
+    private static DateTime DateAdd(string part, int number, DateTime date)
+        => part.ToLowerInvariant() switch
+        {
+            "year" => date.AddYears(number),
+            "month" => date.AddMonths(number),
+            "day" => date.AddDays(number),
+            "hour" => date.AddHours(number),
+            "minute" => date.AddMinutes(number),
+            "second" => date.AddSeconds(number),
+            _ => throw new ArgumentException($"DATEADD of '{part}' is not known.")
+        };
+
+    private static long DateDiff(string part, DateTime start, DateTime end)
+        => part.ToLowerInvariant() switch
+        {
+            "year" => end.Year - start.Year,
+            "month" => (end.Year - start.Year) * 12 + end.Month - start.Month,
+            "day" => (long)(end.Date - start.Date).TotalDays,
+            _ => throw new ArgumentException($"DATEDIFF of '{part}' is not known.")
+        };
+
+    private static DateTime ParseDate(object value)
+        => DateTime.Parse(Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+
+    private static double ToDouble(object value)
+        => Convert.ToDouble(value, CultureInfo.InvariantCulture);
+
+    private static bool IsNull(object value)
+        => value is null or DBNull;
+
+    private static string Escape(string value)
+        => value.Replace("'", "''");
+}
