@@ -1,5 +1,3 @@
-using Microsoft.EntityFrameworkCore;
-
 namespace Bradenex.EntityFrameworkCore.Zen.Tests;
 
 public class SaveChangesTests
