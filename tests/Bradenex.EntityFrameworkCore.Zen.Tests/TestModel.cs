@@ -101,3 +101,36 @@ public class BlogContext(string database, Action<ZenDbContextOptionsBuilder>? ze
         return context;
     }
 }
+
+/// <summary>
+/// A context whose model each test gives.
+/// </summary>
+public class ModelContext(string database, Action<ModelBuilder> model) : DbContext
+{
+    public List<string> Log { get; } = [];
+
+    protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        => optionsBuilder
+            .UseZen(TestStore.ConnectionString(database))
+            .LogTo(Log.Add, [ZenEventId.DecimalTypeDefaultWarning])
+            .ReplaceService<IModelCacheKeyFactory, ModelKeyFactory>();
+
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+        => model(modelBuilder);
+
+    private sealed class ModelKeyFactory : IModelCacheKeyFactory
+    {
+        public object Create(DbContext context, bool designTime)
+            => (((ModelContext)context).Model_, designTime);
+    }
+
+    private Action<ModelBuilder> Model_ => model;
+}
+
+public class Item
+{
+    public short Id { get; set; }
+    public string? Name { get; set; }
+    public long Number { get; set; }
+    public decimal Price { get; set; }
+}

@@ -20,6 +20,22 @@ public static class ZenLoggerExtensions
         {
             definition.Log(diagnostics, property.Name, property.DeclaringType.DisplayName());
         }
+
+        // The event data reaches LogTo and the diagnostic listeners.
+        if (diagnostics.NeedsEventData(definition, out var diagnosticSourceEnabled, out var simpleLogEnabled))
+        {
+            var eventData = new PropertyEventData(definition, DecimalTypeDefaultWarning, property);
+
+            diagnostics.DispatchEventData(definition, eventData, diagnosticSourceEnabled, simpleLogEnabled);
+        }
+    }
+
+    private static string DecimalTypeDefaultWarning(EventDefinitionBase definition, EventData payload)
+    {
+        var d = (EventDefinition<string, string>)definition;
+        var p = (PropertyEventData)payload;
+
+        return d.GenerateMessage(p.Property.Name, p.Property.DeclaringType.DisplayName());
     }
 
     public static void ColumnFound(

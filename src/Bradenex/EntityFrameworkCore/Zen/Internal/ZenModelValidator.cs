@@ -36,7 +36,7 @@ public class ZenModelValidator : RelationalModelValidator
         foreach (var property in model.GetEntityTypes().SelectMany(t => t.GetDeclaredProperties()))
         {
             if (property.ClrType.UnwrapNullableType() == typeof(decimal)
-                && property.GetColumnType() == null
+                && property.FindAnnotation(RelationalAnnotationNames.ColumnType) == null
                 && property.GetPrecision() == null)
             {
                 logger.DecimalTypeDefaultWarning(property);
