@@ -82,6 +82,59 @@ internal static class ZenEngine
                 """,
             Options);
 
+        // The scaffolder's catalog, computed from SQLite's own.
+        sql = Regex.Replace(
+            sql,
+            @"DBO\.FSQLCOLUMNS\(" + Argument + "," + Argument + "," + Argument + @"\)",
+            m => $"""
+                (SELECT m.name AS TABLE_NAME, p.name AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION,
+                   zen_type_part(p.type, 0) AS TYPE_NAME, zen_type_part(p.type, 1) AS LENGTH,
+                   zen_type_part(p.type, 1) AS PRECISION, zen_type_part(p.type, 2) AS SCALE,
+                   CASE WHEN p."notnull" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE,
+                   CASE WHEN p.dflt_value LIKE '%zen_identity(%' THEN NULL ELSE p.dflt_value END AS COLUMN_DEF, NULL AS REMARKS
+                 FROM sqlite_master m, pragma_table_info(m.name) p
+                 WHERE m.type IN ('table', 'view') AND m.name NOT LIKE 'sqlite%'
+                   AND ({m.Groups[2].Value} IS NULL OR m.name = {m.Groups[2].Value})
+                   AND ({m.Groups[3].Value} IS NULL OR p.name = {m.Groups[3].Value})
+                 ORDER BY m.name, p.cid)
+                """,
+            Options);
+        sql = Regex.Replace(
+            sql,
+            @"DBO\.FSQLPRIMARYKEYS\(" + Argument + "," + Argument + @"\)",
+            m => $"""
+                (SELECT zen_constraint_name(m.sql, 'PRIMARY', NULL, NULL) AS PK_NAME, p.name AS COLUMN_NAME
+                 FROM sqlite_master m, pragma_table_info(m.name) p
+                 WHERE m.type = 'table' AND m.name = {m.Groups[2].Value} AND p.pk > 0
+                 ORDER BY p.pk)
+                """,
+            Options);
+        sql = Regex.Replace(
+            sql,
+            @"DBO\.FSQLFOREIGNKEYS\(" + Argument + "," + Argument + "," + Argument + @"\)",
+            m => $"""
+                (SELECT zen_constraint_name(m.sql, 'FOREIGN', f."from", f."table") AS FK_NAME, m.name AS FKTABLE_NAME,
+                   CASE f.on_delete WHEN 'RESTRICT' THEN 1 WHEN 'CASCADE' THEN 2 WHEN 'SET NULL' THEN 3 WHEN 'SET DEFAULT' THEN 4 ELSE 0 END AS DELETE_RULE,
+                   f."from" AS FKCOLUMN_NAME, f."to" AS PKCOLUMN_NAME
+                 FROM sqlite_master m, pragma_foreign_key_list(m.name) f
+                 WHERE m.type = 'table' AND f."table" = {m.Groups[2].Value}
+                   AND ({m.Groups[3].Value} IS NULL OR m.name = {m.Groups[3].Value})
+                 ORDER BY m.name, f.id, f.seq)
+                """,
+            Options);
+        sql = Regex.Replace(
+            sql,
+            @"CALL\s+PSP_INDEXES\(" + Argument + "," + Argument + @"\)",
+            m => $"""
+                SELECT m.tbl_name AS TABLE_NAME, m.name AS INDEX_NAME, i.name AS COLUMN_NAME,
+                  CASE WHEN m.sql LIKE '%NOT MODIFIABLE%' THEN 'NO' ELSE 'YES' END AS UPDATABLE,
+                  CASE WHEN l."unique" THEN 'NO' ELSE 'YES' END AS DUPLICATES_ALLOWED
+                FROM sqlite_master m JOIN pragma_index_list(m.tbl_name) l ON l.name = m.name, pragma_index_info(m.name) i
+                WHERE m.type = 'index' AND m.sql IS NOT NULL AND ({m.Groups[2].Value} IS NULL OR m.tbl_name = {m.Groups[2].Value})
+                ORDER BY m.tbl_name, m.name, i.seqno
+                """,
+            Options);
+
         // An identity column numbers itself when an insert leaves it out.
         sql = Regex.Replace(
             sql,
@@ -96,8 +149,8 @@ internal static class ZenEngine
         // PARTIAL and NOT MODIFIABLE are kept in the index's text, where the catalog reads them.
         sql = Regex.Replace(
             sql,
-            @"CREATE\s+(UNIQUE\s+)?(PARTIAL\s+)?(NOT\s+MODIFIABLE\s+)?INDEX\b",
-            m => $"CREATE {m.Groups[1].Value}INDEX /* {m.Groups[2].Value}{m.Groups[3].Value}*/",
+            @"CREATE\s+(UNIQUE\s+)?(PARTIAL\s+)?(NOT\s+MODIFIABLE\s+)?INDEX\s+(""[^""]+"")",
+            m => $"CREATE {m.Groups[1].Value}INDEX {m.Groups[4].Value} /* {m.Groups[2].Value}{m.Groups[3].Value}*/",
             Options);
         sql = Regex.Replace(sql, @"DROP\s+INDEX\s+""[^""]+""\s*\.\s*(""[^""]+"")", "DROP INDEX $1", Options);
 
@@ -122,6 +175,10 @@ internal static class ZenEngine
             return connection.LastIdentity = (long)command.ExecuteScalar();
         });
         sqlite.CreateFunction("zen_last_identity", () => connection.LastIdentity);
+
+        sqlite.CreateFunction("zen_type_part", (string type, long part) => TypePart(type, (int)part));
+        sqlite.CreateFunction("zen_constraint_name", (string createTable, string kind, string column, string table) =>
+            ConstraintName(createTable, kind, column, table));
 
         sqlite.CreateFunction("POSITION", (string find, string text) =>
             find == null || text == null ? (long?)null : text.IndexOf(find, StringComparison.Ordinal) + 1);
@@ -181,6 +238,37 @@ internal static class ZenEngine
             default:
                 throw new ArgumentException($"CONVERT to '{type}' is not known.");
         }
+    }
+
+    /// <summary>
+    /// A declared type's name (0), first number (1: length or precision) or second number (2: scale).
+    /// </summary>
+    private static object TypePart(string type, int part)
+    {
+        var match = Regex.Match(type ?? "", @"^\s*([^(]*?)\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?\s*$");
+        var group = match.Groups[part + 1];
+        return part == 0 ? group.Value : group.Success ? long.Parse(group.Value, CultureInfo.InvariantCulture) : null;
+    }
+
+    /// <summary>
+    /// The name of the table's primary key, or of its foreign key on the column to the table, from
+    /// the CREATE TABLE text.
+    /// </summary>
+    private static string ConstraintName(string createTable, string kind, string column, string table)
+    {
+        foreach (Match match in Regex.Matches(
+                     createTable ?? "",
+                     @"CONSTRAINT\s+""(?<name>[^""]+)""\s+(?<kind>PRIMARY|FOREIGN)\s+KEY\s*\((?<columns>[^)]*)\)(?:\s*REFERENCES\s+""(?<table>[^""]+)"")?",
+                     Options))
+        {
+            if (match.Groups["kind"].Value.Equals(kind, StringComparison.OrdinalIgnoreCase)
+                && (column == null || match.Groups["columns"].Value.Contains($"\"{column}\"") && match.Groups["table"].Value == table))
+            {
+                return match.Groups["name"].Value;
+            }
+        }
+
+        return null;
     }
 
     private static DateTime DateAdd(string part, int number, DateTime date)

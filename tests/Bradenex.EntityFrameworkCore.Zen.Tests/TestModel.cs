@@ -8,7 +8,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Tests;
 /// </summary>
 public static class TestStore
 {
-    public static string Folder { get; } = Path.Combine(Path.GetTempPath(), "zen-tests-" + Guid.NewGuid().ToString("N")[..8]);
+    public static string Folder { get; } = Path.Combine(Path.GetTempPath(), "zen-tests");
 
     public static string ConnectionString(string database)
         => $"Database Name={database};DbFileDirectoryPath={Folder}";
