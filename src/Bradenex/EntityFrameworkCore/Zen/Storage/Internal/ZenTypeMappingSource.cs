@@ -117,7 +117,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Storage.Internal
             _uniqueidentifier = new GuidTypeMapping("uniqueidentifier", DbType.Guid);
 
             // Decimal properties default to precision 18 and scale 2 when none is configured.
-            _decimal = new ZenDecimalTypeMapping("decimal(18, 2)", precision: 18, scale: 2);
+            _decimal = new ZenDecimalTypeMapping("decimal", precision: 18, scale: 2, storeTypePostfix: StoreTypePostfix.PrecisionAndScale);
             _decimalUBigInt = new ZenDecimalTypeMapping("decimal");
             _numeric = new ZenDecimalTypeMapping("numeric", storeTypePostfix: StoreTypePostfix.PrecisionAndScale);
 
@@ -241,8 +241,9 @@ namespace Bradenex.EntityFrameworkCore.Zen.Storage.Internal
         ///     The default mapping, or null, if there is no default mapping.
         /// </summary>
         protected override RelationalTypeMapping? FindMapping(in RelationalTypeMappingInfo mappingInfo)
-         => FindRawMapping(mappingInfo)?.Clone(mappingInfo)
-               ?? base.FindMapping(in mappingInfo);
+         => FindRawMapping(mappingInfo) is { } mapping
+               ? mapping.Clone(mappingInfo with { Size = mapping.Size ?? mappingInfo.Size })
+               : base.FindMapping(in mappingInfo);
 
         private RelationalTypeMapping? FindRawMapping(RelationalTypeMappingInfo mappingInfo)
         {
