@@ -151,7 +151,11 @@ public class PsqlTransaction : DbTransaction
 
     public override void Commit()
     {
-        Inner.Commit();
+        PsqlCommand.Run(() =>
+        {
+            Inner.Commit();
+            return true;
+        });
         End();
     }
 
