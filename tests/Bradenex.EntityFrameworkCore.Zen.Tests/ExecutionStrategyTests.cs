@@ -5,7 +5,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Tests;
 public class ExecutionStrategyTests
 {
     [Fact]
-    public void The_default_strategy_turns_a_transient_failure_into_one_error_and_lets_others_through()
+    public async Task The_default_strategy_turns_a_transient_failure_into_one_error_and_lets_others_through()
     {
         using var context = new BlogContext("Default");
         var strategy = context.Database.CreateExecutionStrategy();
@@ -16,7 +16,7 @@ public class ExecutionStrategyTests
         Assert.IsType<TimeoutException>(error.InnerException);
         Assert.Equal(1, calls);
 
-        Assert.ThrowsAsync<InvalidOperationException>(() => strategy.ExecuteAsync(() => throw new TimeoutException())).Wait();
+        await Assert.ThrowsAsync<InvalidOperationException>(() => strategy.ExecuteAsync(() => throw new TimeoutException()));
         Assert.Throws<PsqlException>(() => context.Blogs.ToList());
     }
 

@@ -80,7 +80,7 @@ public class BlogContext(string database, Action<ZenDbContextOptionsBuilder>? ze
 
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         => optionsBuilder
-            .UseZen(TestStore.ConnectionString(database), zenOptions)
+            .UseZen(TestStore.ConnectionString(database), zenOptions!)
             .LogTo(Log.Add, [RelationalEventId.CommandExecuted, ZenEventId.DecimalTypeDefaultWarning]);
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
