@@ -15,8 +15,6 @@ public class PsqlException : DbException
         => Errors = new PsqlErrorCollection(new PsqlError(number, message));
 
     public PsqlErrorCollection Errors { get; }
-
-    public override int ErrorCode => Errors[0].Number;
 }
 
 public class PsqlError
@@ -40,8 +38,6 @@ public class PsqlErrorCollection : IEnumerable
         => _errors = errors.ToList();
 
     public PsqlError this[int index] => _errors[index];
-
-    public int Count => _errors.Count;
 
     public IEnumerator GetEnumerator() => _errors.GetEnumerator();
 }

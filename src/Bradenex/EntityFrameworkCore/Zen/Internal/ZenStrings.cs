@@ -42,26 +42,6 @@ public static class ZenStrings
     public static string InvalidColumnNameForPosition
         => _resourceManager.GetString("InvalidColumnNameForPosition");
 
-    /// <summary>
-    /// Fills the named placeholders of a message in their order of appearance, as the logging
-    /// templates of the same resource are filled.
-    /// </summary>
     private static string Format(string name, params object[] args)
-    {
-        var names = new List<string>();
-        var format = System.Text.RegularExpressions.Regex.Replace(
-            _resourceManager.GetString(name),
-            @"\{(\w+)\}",
-            m =>
-            {
-                if (!names.Contains(m.Groups[1].Value))
-                {
-                    names.Add(m.Groups[1].Value);
-                }
-
-                return "{" + names.IndexOf(m.Groups[1].Value) + "}";
-            });
-
-        return string.Format(format, args);
-    }
+        => string.Format(_resourceManager.GetString(name), args);
 }

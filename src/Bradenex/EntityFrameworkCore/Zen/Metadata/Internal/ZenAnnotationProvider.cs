@@ -24,11 +24,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Metadata.Internal
             }
 
             var table = StoreObjectIdentifier.Table(column.Table.Name, column.Table.Schema);
-            var identityProperty = column.PropertyMappings
-                .Select(m => m.Property)
-                .FirstOrDefault(p => p.GetValueGenerationStrategy(table) == ZenValueGenerationStrategy.IdentityColumn);
-
-            if (identityProperty != null)
+            if (column.PropertyMappings.Any(m => m.Property.GetValueGenerationStrategy(table) == ZenValueGenerationStrategy.IdentityColumn))
             {
                 yield return new Annotation("Zen:ValueGenerationStrategy", ZenValueGenerationStrategy.IdentityColumn);
             }
