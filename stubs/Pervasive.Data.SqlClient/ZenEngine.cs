@@ -18,6 +18,12 @@ internal static class ZenEngine
 
     private const string DateTimeFormat = "yyyy-MM-dd HH:mm:ss.FFFFFFF";
 
+    // A token of SQL: a blob, string or number literal, a quoted name, a parameter, a word, a
+    // comment or one other character.
+    private static readonly Regex SqlToken = new(
+        @"[xX]'[0-9A-Fa-f]*'|'(?:[^']|'')*'|""(?:[^""]|"""")*""|(?:\d+\.?\d*|\.\d+)(?:[eE][-+]?\d+)?|@?\w+|/\*.*?\*/|\S",
+        RegexOptions.Singleline | RegexOptions.CultureInvariant);
+
     /// <summary>
     /// CREATE DATABASE and DROP DATABASE, which make and remove the database's file. Returns false
     /// for any other statement.
@@ -65,6 +71,7 @@ internal static class ZenEngine
         sql = Regex.Replace(sql, "@@IDENTITY", "zen_last_identity()", Options);
         sql = Regex.Replace(sql, "@@ROWCOUNT", "changes()", Options);
         sql = Regex.Replace(sql, @"!!(\w+)!!", "@$1");
+        sql = ToZenAdd(sql);
 
         // Keywords that Zen takes as function arguments become strings for the functions below.
         sql = Regex.Replace(sql, @"\b(DATEADD|DATEDIFF)\s*\(\s*(\w+)\s*,", "$1('$2',", Options);
@@ -157,6 +164,121 @@ internal static class ZenEngine
         return sql;
     }
 
+    /// <summary>
+    /// Zen's + joins two texts and adds numbers, SQLite's only adds: each binary + becomes
+    /// zen_add(left, right), its operands found by SQL's precedence (* / % before + -).
+    /// </summary>
+    private static string ToZenAdd(string sql)
+    {
+        while (sql.Contains('+'))
+        {
+            var tokens = SqlToken.Matches(sql).Where(t => !t.Value.StartsWith("/*")).ToList();
+            var plus = tokens.FindIndex(1, t => t.Value == "+");
+            while (plus > 0 && (plus == tokens.Count - 1 || !EndsTerm(tokens[plus - 1].Value)))
+            {
+                plus = tokens.FindIndex(plus + 1, t => t.Value == "+");
+            }
+
+            if (plus < 0)
+            {
+                break;
+            }
+
+            // The left operand runs back over terms joined by + - * / %, the right one over a
+            // term's signs and terms joined by * / %.
+            var left = plus;
+            do
+            {
+                left = TermStart(tokens, left - 1);
+                while (left > 0 && tokens[left - 1].Value is "+" or "-" or "*" or "/" or "%")
+                {
+                    left--;
+                }
+            }
+            while (left > 0 && tokens[left].Value is "+" or "-" or "*" or "/" or "%" && EndsTerm(tokens[left - 1].Value));
+
+            var right = plus;
+            do
+            {
+                right++;
+                while (right < tokens.Count - 1 && tokens[right].Value is "+" or "-")
+                {
+                    right++;
+                }
+
+                right = TermEnd(tokens, right);
+            }
+            while (++right < tokens.Count - 1 && tokens[right].Value is "*" or "/" or "%");
+
+            int start = tokens[left].Index, end = tokens[right - 1].Index + tokens[right - 1].Length;
+            sql = $"{sql[..start]}zen_add({sql[start..tokens[plus].Index]}, {sql[(tokens[plus].Index + 1)..end]}){sql[end..]}";
+        }
+
+        return sql;
+    }
+
+    // A literal, a name, a parameter, a closing parenthesis or the END of a CASE.
+    private static bool EndsTerm(string token)
+        => token[0] is '\'' or '"' or '@' or ')' || char.IsDigit(token[0]) || token.Length > 1 && (token[0] == '.' || token[1] == '\'')
+            || token.ToUpperInvariant() is "NULL" or "TRUE" or "FALSE" or "END";
+
+    /// <summary>The first token of the term that ends at the token given.</summary>
+    private static int TermStart(List<Match> tokens, int end)
+    {
+        var start = tokens[end].Value is ")" || tokens[end].Value.Equals("END", StringComparison.OrdinalIgnoreCase)
+            ? Matching(tokens, end, -1)
+            : end;
+        if (start > 0 && IsFunctionName(tokens, start - 1))
+        {
+            start--;
+        }
+
+        while (start > 1 && tokens[start - 1].Value == ".")
+        {
+            start -= 2;
+        }
+
+        return start;
+    }
+
+    /// <summary>The last token of the term that starts at the token given.</summary>
+    private static int TermEnd(List<Match> tokens, int start)
+    {
+        var end = IsFunctionName(tokens, start) ? start + 1 : start;
+        if (tokens[end].Value is "(" || tokens[end].Value.Equals("CASE", StringComparison.OrdinalIgnoreCase))
+        {
+            end = Matching(tokens, end, 1);
+        }
+
+        while (end < tokens.Count - 2 && tokens[end + 1].Value == ".")
+        {
+            end += 2;
+        }
+
+        return end;
+    }
+
+    // A word written right before a parenthesis names a function; a keyword is followed by a space.
+    private static bool IsFunctionName(List<Match> tokens, int at)
+        => at < tokens.Count - 1 && (char.IsLetter(tokens[at].Value[0]) || tokens[at].Value[0] == '_')
+            && tokens[at + 1].Value == "(" && tokens[at + 1].Index == tokens[at].Index + tokens[at].Length;
+
+    /// <summary>The parenthesis or CASE ... END that closes (step 1) or opens (step -1) the one at the token given.</summary>
+    private static int Matching(List<Match> tokens, int at, int step)
+    {
+        for (var depth = 0; at >= 0 && at < tokens.Count; at += step)
+        {
+            var value = tokens[at].Value.ToUpperInvariant();
+            depth += (value is "(" or "CASE" ? 1 : value is ")" or "END" ? -1 : 0) * step;
+            if (depth == 0)
+            {
+                return at;
+            }
+        }
+
+        return Math.Clamp(at, 0, tokens.Count - 1);
+    }
+
     public static string ToSqliteParameterName(string name)
         => name.Length > 4 && name.StartsWith("!!") && name.EndsWith("!!") ? "@" + name[2..^2] : name;
 
@@ -176,6 +298,11 @@ internal static class ZenEngine
         });
         sqlite.CreateFunction("zen_last_identity", () => connection.LastIdentity);
 
+        sqlite.CreateFunction("zen_add", (object left, object right) =>
+            IsNull(left) || IsNull(right) ? (object)null
+            : left is string text && right is string other ? text + other
+            : ToNumber(left) is long a && ToNumber(right) is long b ? (object)(a + b)
+            : ToDouble(ToNumber(left)) + ToDouble(ToNumber(right)));
         sqlite.CreateFunction("zen_type_part", (string type, long part) => TypePart(type, (int)part));
         sqlite.CreateFunction("zen_constraint_name", (string createTable, string kind, string column, string table) =>
             ConstraintName(createTable, kind, column, table));
@@ -297,6 +424,13 @@ internal static class ZenEngine
 
     private static double ToDouble(object value)
         => Convert.ToDouble(value, CultureInfo.InvariantCulture);
+
+    // A text as SQLite reads it in arithmetic: an integer, a real or else 0.
+    private static object ToNumber(object value)
+        => value is not string text ? value
+            : long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var integer) ? integer
+            : double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var real) ? real
+            : 0L;
 
     private static bool IsNull(object value)
         => value is null or DBNull;

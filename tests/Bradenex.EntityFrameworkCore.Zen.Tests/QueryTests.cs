@@ -53,6 +53,16 @@ public class QueryTests : IClassFixture<QueryTests.Fixture>
     }
 
     [Fact]
+    public void Plus_joins_texts_and_adds_numbers()
+    {
+        Assert.Equal(["Blog1:1", "Blog2:2"], _context.Blogs.OrderBy(b => b.Id).Take(2).Select(b => b.Name + ":" + b.Posts.Count).ToList());
+
+        var bang = "!";
+        Assert.Equal(1, _context.Blogs.Count(b => b.Name + bang == "Blog3!"));
+        Assert.Equal(5.0, _context.Blogs.Where(b => b.Name == "Blog2").Select(b => b.Rating * 2 + 1 - b.Id).Single());
+    }
+
+    [Fact]
     public void Every_mapped_clr_type_comes_back_unchanged()
     {
         using var context = BlogContext.Create("Types");
