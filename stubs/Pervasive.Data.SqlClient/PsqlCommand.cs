@@ -44,7 +44,7 @@ public class PsqlCommand : DbCommand
     public override int ExecuteNonQuery()
     {
         var connection = (PsqlConnection)Connection;
-        if (ZenEngine.RunDatabaseStatement(connection, CommandText))
+        if (ZenEngine.RunDatabaseStatement(connection, CommandText) || ZenEngine.RunConstraintStatement(connection, CommandText))
         {
             return -1;
         }

@@ -64,6 +64,53 @@ internal static class ZenEngine
     }
 
     /// <summary>
+    /// ALTER TABLE "t" ADD CONSTRAINT "name" FOREIGN KEY ... and ALTER TABLE "t" DROP CONSTRAINT
+    /// "name", which SQLite's ALTER TABLE lacks: the table's CREATE TABLE text in sqlite_schema takes
+    /// or loses the constraint (SQLite's writable_schema way for constraint changes), its rows and
+    /// indexes untouched. Returns false for any other statement.
+    /// </summary>
+    public static bool RunConstraintStatement(PsqlConnection connection, string sql)
+    {
+        var alter = Regex.Match(
+            sql,
+            @"^\s*ALTER\s+TABLE\s+""([^""]+)""\s+(?:ADD\s+(CONSTRAINT\s+""[^""]+""\s+FOREIGN\s+KEY\b[^;]*?)|DROP\s+CONSTRAINT\s+""([^""]+)"")\s*;?\s*$",
+            Options);
+        if (!alter.Success)
+        {
+            return false;
+        }
+
+        using var command = connection.Sqlite.CreateCommand();
+        command.Transaction = connection.Transaction?.Inner;
+        command.CommandText = "SELECT sql FROM sqlite_schema WHERE type = 'table' AND name = @table";
+        command.Parameters.AddWithValue("@table", alter.Groups[1].Value);
+        var createTable = (string)command.ExecuteScalar()
+            ?? throw new PsqlException(1, $"The table '{alter.Groups[1].Value}' does not exist.");
+        var changed = alter.Groups[2].Success
+            ? Regex.Replace(createTable, @"\s*\)\s*$", $",\n    {alter.Groups[2].Value}\n)")
+            : Regex.Replace(
+                createTable,
+                @",\s*CONSTRAINT\s+""" + Regex.Escape(alter.Groups[3].Value) + @"""\s+FOREIGN\s+KEY\s*\([^)]*\)\s*REFERENCES\s+""[^""]+""\s*\([^)]*\)[^,)]*",
+                "");
+        if (changed == createTable)
+        {
+            throw new PsqlException(1, $"The constraint '{alter.Groups[3].Value}' does not exist.");
+        }
+
+        command.CommandText = "PRAGMA schema_version";
+        var version = (long)command.ExecuteScalar();
+        command.CommandText = $"""
+            PRAGMA writable_schema = ON;
+            UPDATE sqlite_schema SET sql = @sql WHERE type = 'table' AND name = @table;
+            PRAGMA schema_version = {version + 1};
+            PRAGMA writable_schema = OFF;
+            """;
+        command.Parameters.AddWithValue("@sql", changed);
+        PsqlCommand.Run(command.ExecuteNonQuery);
+        return true;
+    }
+
+    /// <summary>
     /// Zen SQL to SQLite SQL.
     /// </summary>
     public static string ToSqlite(string sql)

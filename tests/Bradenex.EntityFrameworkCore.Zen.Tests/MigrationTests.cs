@@ -1,3 +1,4 @@
+using System.Data.Common;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Bradenex.EntityFrameworkCore.Zen.Tests;
@@ -40,10 +41,16 @@ public class StockMigration : Migration
     {
         migrationBuilder.AddColumn<int>("Stock", "Items", nullable: false, defaultValue: 0);
         migrationBuilder.DropIndex("IX_Items_Name", "Items");
+        migrationBuilder.AddColumn<long>("ParentId", "Items", nullable: true);
+        migrationBuilder.AddForeignKey("FK_Items_Items_ParentId", "Items", "ParentId", "Items", principalColumn: "Id");
     }
 
     protected override void Down(MigrationBuilder migrationBuilder)
-        => migrationBuilder.DropColumn("Stock", "Items");
+    {
+        migrationBuilder.DropForeignKey("FK_Items_Items_ParentId", "Items");
+        migrationBuilder.DropColumn("ParentId", "Items");
+        migrationBuilder.DropColumn("Stock", "Items");
+    }
 }
 
 public class MigrationTests
@@ -66,6 +73,13 @@ public class MigrationTests
         context.Database.ExecuteSqlRaw("INSERT INTO \"Items\" (\"Name\") VALUES ('Nail')");
         Assert.Equal([(1L, 0)], context.Database.SqlQueryRaw<ItemRow>("SELECT \"Id\", \"Stock\" FROM \"Items\"").AsEnumerable().Select(r => (r.Id, r.Stock)));
         Assert.Equal(2, context.Database.SqlQueryRaw<int>("SELECT COUNT(*) AS \"Value\" FROM \"__EFHistory\"").Single());
+
+        // The key that the second migration added to the table is enforced, and goes with its Down.
+        context.Database.ExecuteSqlRaw("INSERT INTO \"Items\" (\"Name\", \"ParentId\") VALUES ('Head', 1)");
+        Assert.ThrowsAny<DbException>(() => context.Database.ExecuteSqlRaw("INSERT INTO \"Items\" (\"Name\", \"ParentId\") VALUES ('Lost', 99)"));
+        context.GetService<IMigrator>().Migrate("Items");
+        Assert.Equal(["20240101000000_Items"], context.Database.GetAppliedMigrations());
+        Assert.Equal(2, context.Database.SqlQueryRaw<int>("SELECT COUNT(*) AS \"Value\" FROM \"Items\"").Single());
     }
 
     [Fact]
