@@ -1,5 +1,9 @@
 using System.Data.Common;
+using Bradenex.EntityFrameworkCore.Zen.Design.Internal;
+using Microsoft.EntityFrameworkCore.Design;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Migrations.Design;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Bradenex.EntityFrameworkCore.Zen.Tests;
 
@@ -99,6 +103,8 @@ public class MigrationTests
 
         var idempotent = migrator.GenerateScript(options: MigrationsSqlGenerationOptions.Idempotent);
         Assert.Contains("IF NOT EXISTS (SELECT * FROM \"__EFHistory\" WHERE \"MigrationId\" = '20240102000000_Stock') THEN", idempotent);
+        var idempotentWithFlags = migrator.GenerateScript(options: MigrationsSqlGenerationOptions.Idempotent | MigrationsSqlGenerationOptions.NoTransactions);
+        Assert.Contains("IF NOT EXISTS (SELECT * FROM \"__EFHistory\" WHERE \"MigrationId\" = '20240102000000_Stock') THEN", idempotentWithFlags);
 
         var between = migrator.GenerateScript("20240101000000_Items", "20240102000000_Stock");
         Assert.Contains("\"Stock\"", between);
@@ -108,6 +114,24 @@ public class MigrationTests
         Assert.Contains("CREATE PROCEDURE PSQLDRP_", down);
         Assert.Contains("IF EXISTS (SELECT * FROM \"__EFHistory\" WHERE \"MigrationId\" = '20240102000000_Stock') THEN", down);
         Assert.Contains("ALTER TABLE \"Items\" DROP COLUMN \"Stock\";", down);
+    }
+
+    [Fact]
+    public void The_snapshot_keeps_None_only_on_an_identity_candidate_whose_converter_hides_it()
+    {
+        using var context = new ModelContext("Snapshot", b =>
+        {
+            b.Entity<Item>().Property(i => i.Id).HasConversion(v => (int)v, v => (short)v);
+            b.Entity<Item>().Property(i => i.Price).HasPrecision(10, 2);
+        });
+        var services = new ServiceCollection().AddEntityFrameworkDesignTimeServices().AddDbContextDesignTimeServices(context);
+        new ZenDesignTimeServices().ConfigureDesignTimeServices(services);
+        var snapshot = services.BuildServiceProvider().GetRequiredService<IMigrationsScaffolder>().ScaffoldMigration("First", "Shop").SnapshotCode;
+
+        // The snapshot has the key as a plain int; without the None beside it, the next migration
+        // would make it an identity column.
+        Assert.Matches("Property<int>\\(\"Id\"\\)[^;]*ZenValueGenerationStrategy.None\\);", snapshot);
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(snapshot, "ZenValueGenerationStrategy.None"));
     }
 
     public record ItemRow(long Id, int Stock);

@@ -61,10 +61,10 @@ public class ZenValueGenerationStrategyConvention : IModelInitializedConvention,
                 {
                     var storeObject = StoreObjectIdentifier.Table(table, entityType.GetSchema());
                     newStrategy = property.GetValueGenerationStrategy(storeObject);
-                    // None is not written for on-add properties without defaults whose converter
-                    // maps to an integer or decimal provider type. Those stay unannotated.
+                    // None is written only for on-add properties without defaults whose converter
+                    // maps to an integer or decimal provider type; other properties stay unannotated.
                     if (newStrategy == ZenValueGenerationStrategy.None
-                        && IsStrategyNoneNeeded(property, storeObject))
+                        && !IsStrategyNoneNeeded(property, storeObject))
                     {
                         newStrategy = null;
                     }
@@ -77,7 +77,7 @@ public class ZenValueGenerationStrategyConvention : IModelInitializedConvention,
                         var storeObject = StoreObjectIdentifier.View(view, entityType.GetSchema());
                         newStrategy = property.GetValueGenerationStrategy(storeObject);
                         if (newStrategy == ZenValueGenerationStrategy.None
-                            && IsStrategyNoneNeeded(property, storeObject))
+                            && !IsStrategyNoneNeeded(property, storeObject))
                         {
                             newStrategy = null;
                         }
@@ -114,8 +114,8 @@ public class ZenValueGenerationStrategyConvention : IModelInitializedConvention,
                 converter = typeMapping?.Converter;
             }
 
-            // With no converter the result is false. A plain int key without a converter therefore
-            // still gets None written explicitly.
+            // With no converter the result is false, so a property without one gets no None
+            // annotation.
             var providerClrType = converter?.ProviderClrType.UnwrapNullableType();
             return providerClrType is not null
                    && (providerClrType.IsInteger() || providerClrType == typeof(decimal));

@@ -86,7 +86,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Migrations.Internal
         /// </summary>
         public override string GenerateScript(string fromMigration = null, string toMigration = null, MigrationsSqlGenerationOptions options = MigrationsSqlGenerationOptions.Default)
         {
-            var idempotent = options == MigrationsSqlGenerationOptions.Idempotent;
+            var idempotent = options.HasFlag(MigrationsSqlGenerationOptions.Idempotent);
 
             IEnumerable<string> appliedMigrationEntries;
             if (string.IsNullOrEmpty(fromMigration)
