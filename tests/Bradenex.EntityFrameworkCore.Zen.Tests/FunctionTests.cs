@@ -8,6 +8,7 @@ public class FunctionTests : IClassFixture<FunctionTests.Fixture>
         {
             using var context = BlogContext.Create("Functions");
             context.Add(new Blog { Name = "  Zen Blog ", Rating = -2.5, Created = new DateTime(2023, 11, 30, 8, 0, 0) });
+            context.Add(new AllTypes());
             context.SaveChanges();
         }
     }
@@ -26,6 +27,7 @@ public class FunctionTests : IClassFixture<FunctionTests.Fixture>
     {
         Assert.Equal("1", Query(b => b.Id.ToString()));
         Assert.Equal("-2.5", Query(b => b.Rating.ToString()));
+        Assert.Equal(1, _context.AllTypes.Count(t => t.NullableInt.ToString() != "5"));
         Assert.NotEqual(Guid.Empty, Query(b => Guid.NewGuid()));
         Assert.Equal(7, Query(b => EF.Functions.Position(b.Name, "Blog")));
         Assert.Equal(0, Query(b => EF.Functions.Position(b.Name, "none")));

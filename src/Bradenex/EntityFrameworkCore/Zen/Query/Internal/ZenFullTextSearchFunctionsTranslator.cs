@@ -82,7 +82,7 @@ public class ZenFullTextSearchFunctionsTranslator : IMethodCallTranslator
                 foundColumn
             };
             // The result is typed as int and marked as never null.
-            return _sqlExpressionFactory.Function(functionName, functionParameters, false, new[] { false }, typeof(int));
+            return _sqlExpressionFactory.Function(functionName, functionParameters, false, new[] { false, false }, typeof(int));
         }
 
         // Returning null lets the next registered translator try the call.

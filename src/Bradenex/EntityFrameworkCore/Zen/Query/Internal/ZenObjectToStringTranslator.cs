@@ -91,8 +91,8 @@ public class ZenObjectToStringTranslator : IMethodCallTranslator
         return _sqlExpressionFactory.Function(
             "CONVERT",
             updateArguments,
-            false,
-            [false],
+            true,
+            [true, false],
             typeof(string));
     }
 }
