@@ -39,6 +39,24 @@ public class DatabaseCreatorTests
     }
 
     [Fact]
+    public void A_connection_the_caller_opened_stays_open_with_its_transaction()
+    {
+        using (var context = BlogContext.Create("OpenConnection"))
+        {
+            context.Database.OpenConnection();
+            using var transaction = context.Database.BeginTransaction();
+            context.Add(new Blog { Name = "Kept" });
+            context.SaveChanges();
+
+            Assert.False(context.Database.EnsureCreated());
+            transaction.Commit();
+        }
+
+        using var other = new BlogContext("OpenConnection");
+        Assert.Equal(["Kept"], other.Blogs.Select(b => b.Name).ToArray());
+    }
+
+    [Fact]
     public void A_database_without_tables_has_none_and_EnsureCreated_adds_them()
     {
         using var context = new BlogContext("Empty");

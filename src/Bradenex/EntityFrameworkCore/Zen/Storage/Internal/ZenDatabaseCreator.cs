@@ -131,6 +131,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Storage.Internal
             // The connection is opened directly instead of through the relational connection, so
             // the failing open can be caught as a PsqlException.
             var psqlConnection = (PsqlConnection)_connection.DbConnection;
+            var wasOpen = psqlConnection.State == ConnectionState.Open;
 
             try
             {
@@ -150,9 +151,9 @@ namespace Bradenex.EntityFrameworkCore.Zen.Storage.Internal
             }
             finally
             {
-                // Closing here leaves the connection in the state the creator expects, so later
-                // work does not run on a connection left open by this check.
-                if (psqlConnection != null && psqlConnection.State == ConnectionState.Open)
+                // Only a connection opened by this check is closed here; one the caller opened
+                // stays open, with its transaction.
+                if (!wasOpen && psqlConnection.State == ConnectionState.Open)
                 {
                     psqlConnection.Close();
                 }
