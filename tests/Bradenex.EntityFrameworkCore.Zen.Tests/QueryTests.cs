@@ -95,5 +95,11 @@ public class QueryTests : IClassFixture<QueryTests.Fixture>
             && t.Float == 3.5f && t.DateTime > new DateTime(2024, 2, 29) && t.String == "O'Neil ünïcode").Select(t => t.Id);
         Assert.Equal([row.Id], literal.ToList());
         Assert.Contains("CAST(255 AS utinyint)", literal.ToQueryString());
+
+        // A text longer than the parameter size of the unbounded type is stored whole.
+        var longText = new AllTypes { String = new string('z', 5000) };
+        context.Add(longText);
+        context.SaveChanges();
+        Assert.Equal(longText.String, other.AllTypes.Single(t => t.Id == longText.Id).String);
     }
 }

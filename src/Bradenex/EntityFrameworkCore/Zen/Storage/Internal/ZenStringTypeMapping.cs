@@ -96,8 +96,10 @@ namespace Bradenex.EntityFrameworkCore.Zen.Storage.Internal {
         /// <param name="parameter">The parameter.</param>
         protected override void ConfigureParameter(DbParameter parameter)
         {
-            // The size is always set, even for short values, so one parameter shape is reused.
-            parameter.Size = _maxSpecificSize;
+            // Values that fit get the same size, so one parameter shape is reused; a longer value
+            // gets -1, so it is sent whole instead of cut to the size.
+            var length = (parameter.Value as string)?.Length;
+            parameter.Size = length == null || length <= _maxSpecificSize ? _maxSpecificSize : -1;
         }
 
         /// <summary>
