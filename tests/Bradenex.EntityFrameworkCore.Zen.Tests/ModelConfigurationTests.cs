@@ -48,6 +48,8 @@ public class ModelConfigurationTests
         var identity = Assert.Throws<ArgumentException>(
             () => new ModelBuilder().Entity<Item>().Property(i => i.Name).UseIdentityColumn());
         Assert.Contains("'Name' of the entity type 'Item' is of type 'string'", identity.Message);
+        var name = (IConventionProperty)new ModelBuilder().Entity<Item>().Property(i => i.Name).Metadata;
+        Assert.Null(name.Builder.HasValueGenerationStrategy(ZenValueGenerationStrategy.IdentityColumn));
 
         using var unqualified = new ModelContext("Unqualified", b => b.Entity<Item>().Property(i => i.Name).HasColumnType("varchar"));
         var type = Assert.ThrowsAny<Exception>(() => unqualified.Model);

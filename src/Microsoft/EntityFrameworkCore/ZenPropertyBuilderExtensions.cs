@@ -31,14 +31,18 @@ public static class ZenPropertyBuilderExtensions
         ZenValueGenerationStrategy? valueGenerationStrategy,
         bool fromDataAnnotation = false)
     {
-        if (((IConventionAnnotatableBuilder)propertyBuilder).CanSetAnnotation(
-            "Zen:ValueGenerationStrategy", valueGenerationStrategy, fromDataAnnotation))
+        // The setter's own type check: only IdentityColumn needs a compatible property, so None
+        // still reaches a key whose converter hides it from identity.
+        if ((valueGenerationStrategy != ZenValueGenerationStrategy.IdentityColumn
+             || propertyBuilder.Metadata.IsCompatibleWithValueGeneration())
+            && ((IConventionAnnotatableBuilder)propertyBuilder).CanSetAnnotation(
+                "Zen:ValueGenerationStrategy", valueGenerationStrategy, fromDataAnnotation))
         {
             propertyBuilder.Metadata.SetValueGenerationStrategy(valueGenerationStrategy, fromDataAnnotation);
             return propertyBuilder;
         }
 
-        // Null when the annotation's precedence forbids the change.
+        // Null when the property's type or the annotation's precedence forbids the change.
         return null;
     }
 
