@@ -25,12 +25,12 @@ public static class ZenResources
     public static EventDefinition<string, string> LogDefaultDecimalTypeColumn([NotNull] IDiagnosticsLogger logger)
     {
         // Fast path: once the field is set, no lock and no delegate allocation.
-        var defID = ((ZenLoggingDefinitions)logger.Definitions).LogDefaultDecimalTypeColumn;
-        if (defID == null)
+        var definition = ((ZenLoggingDefinitions)logger.Definitions).LogDefaultDecimalTypeColumn;
+        if (definition == null)
         {
             // If threads race, the factory may run more than once, but only the first stored
             // instance is kept and returned to every caller.
-            defID = LazyInitializer.EnsureInitialized(
+            definition = LazyInitializer.EnsureInitialized(
                 ref ((ZenLoggingDefinitions)logger.Definitions).LogDefaultDecimalTypeColumn,
                 () =>
                     new EventDefinition<string, string>(
@@ -45,7 +45,7 @@ public static class ZenResources
         }
 
         // Holds because this field is only ever filled with this exact generic type.
-        return (EventDefinition<string, string>)defID;
+        return (EventDefinition<string, string>)definition;
     }
 
     public static FallbackEventDefinition LogFoundColumn([NotNull] IDiagnosticsLogger logger)

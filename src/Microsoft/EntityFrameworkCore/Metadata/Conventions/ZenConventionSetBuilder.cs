@@ -32,11 +32,11 @@ public class ZenConventionSetBuilder : RelationalConventionSetBuilder
         var conventionSet = base.CreateConventionSet();
 
         // One-off Conventions
-        var relationalValueGenerationStrategyConvention =
+        var valueGenerationStrategyConvention =
             new ZenValueGenerationStrategyConvention(Dependencies, RelationalDependencies);
         // Runs at model initialization to make IdentityColumn the model default before any entity
         // configuration is applied.
-        conventionSet.ModelInitializedConventions.Add(relationalValueGenerationStrategyConvention);
+        conventionSet.ModelInitializedConventions.Add(valueGenerationStrategyConvention);
         // Generated identifiers are limited to 20 characters.
         conventionSet.ModelInitializedConventions.Add(new RelationalMaxIdentifierLengthConvention(20, Dependencies, RelationalDependencies));
 
@@ -49,7 +49,7 @@ public class ZenConventionSetBuilder : RelationalConventionSetBuilder
         ReplaceConvention(conventionSet.ForeignKeyRemovedConventions, newValueGenerationConvention);
         // The same strategy convention also runs at finalization, inserted ahead of the existing
         // finalizing conventions, so resolved strategies are annotated before the others run.
-        ConventionSet.AddBefore(conventionSet.ModelFinalizingConventions, relationalValueGenerationStrategyConvention, typeof(IModelFinalizingConvention));
+        ConventionSet.AddBefore(conventionSet.ModelFinalizingConventions, valueGenerationStrategyConvention, typeof(IModelFinalizingConvention));
         ReplaceConvention(conventionSet.PropertyAnnotationChangedConventions, (RelationalValueGenerationConvention)newValueGenerationConvention);
 
         return conventionSet;

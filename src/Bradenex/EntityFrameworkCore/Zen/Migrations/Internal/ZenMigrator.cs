@@ -115,7 +115,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Migrations.Internal
             // The procedure name combines this instance's hash code with the absolute hash of the
             // local time, so repeated calls on the same instance only differ when the time does;
             // two scripts run in one session could otherwise collide on a procedure name.
-            var guid = this.GetHashCode().ToString();
+            var instanceHash = GetHashCode().ToString();
             var currentTime = DateTime.Now;
             var currentTimeHash = Math.Abs(currentTime.GetHashCode()).ToString();
             var builder = new IndentedStringBuilder();
@@ -125,7 +125,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Migrations.Internal
             builder.AppendLine(@"$DQB$ {");
 
 
-            var prcName_Down = "PSQLDRP_" + guid + "_" + currentTimeHash;
+            var prcName_Down = "PSQLDRP_" + instanceHash + "_" + currentTimeHash;
             // The revert procedure is only created when there is something to revert, and the
             // matching END, CALL and DROP below use the same condition, so the pair must stay in
             // step.
@@ -180,7 +180,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Migrations.Internal
                     .AppendLine("DROP PROCEDURE " + prcName_Down + _sqlGenerationHelper.StatementTerminator);
             }
 
-            var prcName_Up = "PSQLCRT_" + guid + "_" + currentTimeHash;
+            var prcName_Up = "PSQLCRT_" + instanceHash + "_" + currentTimeHash;
 
             // The up procedure is also created when only reverts exist, so a revert-only script
             // still ends with an empty procedure that is created, called and dropped.

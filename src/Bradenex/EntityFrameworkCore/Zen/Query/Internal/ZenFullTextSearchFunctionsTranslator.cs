@@ -12,7 +12,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Query.Internal;
 /// </summary>
 public class ZenFullTextSearchFunctionsTranslator : IMethodCallTranslator
 {
-    private const string ContainsFunctionName = "POSITION";
+    private const string PositionFunctionName = "POSITION";
     private readonly ISqlExpressionFactory _sqlExpressionFactory;
 
     /// <summary>
@@ -20,14 +20,14 @@ public class ZenFullTextSearchFunctionsTranslator : IMethodCallTranslator
     /// overload is translated; Translate matches the method by identity through the dictionary
     /// below.
     /// </summary>
-    private static readonly MethodInfo _containsMethodInfo
+    private static readonly MethodInfo _positionMethodInfo
         = typeof(ZenDbFunctionsExtensions)
             .GetRuntimeMethod(
                 nameof(ZenDbFunctionsExtensions.Position),
                 [typeof(DbFunctions), typeof(string), typeof(string)]);
 
     private static readonly IDictionary<MethodInfo, string> _functionMapping
-        = new Dictionary<MethodInfo, string> { { _containsMethodInfo, ContainsFunctionName } };
+        = new Dictionary<MethodInfo, string> { { _positionMethodInfo, PositionFunctionName } };
 
     /// <summary>
     ///     Creates a new instance of the <see cref="ZenFullTextSearchFunctionsTranslator" /> class.

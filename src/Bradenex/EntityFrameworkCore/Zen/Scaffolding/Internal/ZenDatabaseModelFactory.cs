@@ -162,7 +162,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Scaffolding.Internal
                     // The type name is lower-cased because the type sets are built from
                     // lower-cased names and match case-sensitively.
                     var dataTypeName = dataRecord.GetValueOrDefault<string>("TYPE_NAME").ToLower();
-                    var max_length = dataRecord.GetValueOrDefault<int>("LENGTH");
+                    var maxLength = dataRecord.GetValueOrDefault<int>("LENGTH");
                     var precision = dataRecord.GetValueOrDefault<int>("PRECISION");
                     var scale = dataRecord.GetValueOrDefault<short>("SCALE");
                     var nullable = dataRecord.GetValueOrDefault<string>("IS_NULLABLE").Equals("YES", StringComparison.OrdinalIgnoreCase);
@@ -180,7 +180,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Scaffolding.Internal
                         columnName,
                         ordinalPosition,
                         dataTypeName,
-                        max_length,
+                        maxLength,
                         precision,
                         scale,
                         nullable,
@@ -189,7 +189,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Scaffolding.Internal
 
                     // The store type is built from the raw type name, before the default is
                     // cleaned up.
-                    var storeType = GetStoreType(dataTypeName, max_length, precision, scale);
+                    var storeType = GetStoreType(dataTypeName, maxLength, precision, scale);
 
                     // Catalog defaults come back as SQL text. They are reduced here to the bare
                     // value, or null.
@@ -402,13 +402,13 @@ namespace Bradenex.EntityFrameworkCore.Zen.Scaffolding.Internal
         }
         internal void ApplyFilter(IEnumerable<string> filter, StringBuilder commandText, bool isFirstCondition = false)
         {
-            var v = GenerateTableFilter(filter);
+            var tableList = GenerateTableFilter(filter);
 
-            if (v != null)
+            if (tableList != null)
             {
                 // One name gives "= 'a'" and several give "IN ('a','b')". A null or empty filter
                 // appends nothing.
-                commandText.AppendLine($"{(isFirstCondition ? "WHERE" : "AND")} TABLE_NAME {(filter.Count() == 1 ? $"= {v}" : $"IN ({v})")} ");
+                commandText.AppendLine($"{(isFirstCondition ? "WHERE" : "AND")} TABLE_NAME {(filter.Count() == 1 ? $"= {tableList}" : $"IN ({tableList})")} ");
             }
         }
         internal string GenerateTableFilter(IEnumerable<string> tables)
@@ -428,9 +428,9 @@ namespace Bradenex.EntityFrameworkCore.Zen.Scaffolding.Internal
             }
             else
             {
-                var v = tables.Select(x => { x = $"'{EscapeLiteral(x)}'"; return x; }).ToArray();
+                var quotedTables = tables.Select(x => { x = $"'{EscapeLiteral(x)}'"; return x; }).ToArray();
                 StringBuilder sb = new StringBuilder();
-                return sb.AppendJoin(",", v).ToString();
+                return sb.AppendJoin(",", quotedTables).ToString();
             }
         }
         /// <summary>

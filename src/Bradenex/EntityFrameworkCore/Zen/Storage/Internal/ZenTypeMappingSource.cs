@@ -280,10 +280,10 @@ namespace Bradenex.EntityFrameworkCore.Zen.Storage.Internal
                     // Unicode limits are half the ANSI ones. A key or index string with no size
                     // gets 254 ANSI or 126 Unicode characters.
                     var maxSize = isAnsi ? 8000 : 4000;
-                    var maxSize1 = isAnsi ? 254 : 126;
+                    var keyOrIndexSize = isAnsi ? 254 : 126;
 
                     var size = mappingInfo.Size ?? (mappingInfo.IsKeyOrIndex
-                        ? maxSize1
+                        ? keyOrIndexSize
                         : null);
 
                     // An oversized fixed-length string is clamped to the maximum, for example a
