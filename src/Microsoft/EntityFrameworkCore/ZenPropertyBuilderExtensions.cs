@@ -35,7 +35,7 @@ public static class ZenPropertyBuilderExtensions
         // still reaches a key whose converter hides it from identity.
         if ((valueGenerationStrategy != ZenValueGenerationStrategy.IdentityColumn
              || propertyBuilder.Metadata.IsCompatibleWithValueGeneration())
-            && ((IConventionAnnotatableBuilder)propertyBuilder).CanSetAnnotation(
+            && propertyBuilder.CanSetAnnotation(
                 "Zen:ValueGenerationStrategy", valueGenerationStrategy, fromDataAnnotation))
         {
             propertyBuilder.Metadata.SetValueGenerationStrategy(valueGenerationStrategy, fromDataAnnotation);

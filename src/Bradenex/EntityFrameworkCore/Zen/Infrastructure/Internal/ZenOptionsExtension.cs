@@ -64,13 +64,10 @@ public class ZenOptionsExtension : RelationalOptionsExtension
                 // Multiplication wraps silently in the default unchecked context.
                 var hashCode = base.GetServiceProviderHashCode() * 397;
 
-                var innerhashCode = Extension.MinBatchSize?.GetHashCode();
                 // Example: with a base hash of h, the result is (h * 397) ^ 2147483647, because
-                // int.MaxValue hashes to itself.
-                var hashValue = hashCode ^ innerhashCode;
-                // The null fallback only applies if MinBatchSize is null, which the shown override
-                // never returns.
-                _serviceProviderHash = hashValue ?? 0;
+                // int.MaxValue hashes to itself. The null fallback only applies if MinBatchSize is
+                // null, which the shown override never returns.
+                _serviceProviderHash = (hashCode ^ Extension.MinBatchSize?.GetHashCode()) ?? 0;
             }
 
             return _serviceProviderHash.Value;
@@ -78,8 +75,8 @@ public class ZenOptionsExtension : RelationalOptionsExtension
 
         public override void PopulateDebugInfo(IDictionary<string, string> debugInfo)
         {
-            // Widening to long does not change the printed text. It is always "2147483647" here.
-            debugInfo["Zen:MinBatchSize"] = (Extension.MinBatchSize?.GetHashCode() ?? 0L).ToString(CultureInfo.InvariantCulture);
+            // It is always "2147483647" here.
+            debugInfo["Zen:MinBatchSize"] = (Extension.MinBatchSize?.GetHashCode() ?? 0).ToString(CultureInfo.InvariantCulture);
         }
     }
 }

@@ -116,8 +116,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Migrations.Internal
             // local time, so repeated calls on the same instance only differ when the time does;
             // two scripts run in one session could otherwise collide on a procedure name.
             var instanceHash = GetHashCode().ToString();
-            var currentTime = DateTime.Now;
-            var currentTimeHash = Math.Abs(currentTime.GetHashCode()).ToString();
+            var currentTimeHash = Math.Abs(DateTime.Now.GetHashCode()).ToString();
             var builder = new IndentedStringBuilder();
 
             // The whole script is wrapped in this opening and the closing brace below; both are

@@ -72,10 +72,9 @@ public class ZenFullTextSearchFunctionsTranslator : IMethodCallTranslator
                 throw new InvalidOperationException(ZenStrings.InvalidColumnNameForPosition);
             }
 
-            var stringComparison = foundColumn.TypeMapping;
             // The search term takes the column's type mapping, so a literal or parameter is sent
             // with the same store type as the column it is compared against.
-            var searchFor = _sqlExpressionFactory.ApplyTypeMapping(arguments[2], stringComparison);
+            var searchFor = _sqlExpressionFactory.ApplyTypeMapping(arguments[2], foundColumn.TypeMapping);
             var functionParameters = new List<SqlExpression>
             {
                 searchFor,

@@ -86,11 +86,9 @@ public class ZenObjectToStringTranslator : IMethodCallTranslator
         
         // A fragment emits SQL_CHAR unquoted and unparameterized, giving for example
         // CONVERT(column, SQL_CHAR).
-        var updateArguments = new [] { instance, _sqlExpressionFactory.Fragment(targetDataType) };
-
         return _sqlExpressionFactory.Function(
             "CONVERT",
-            updateArguments,
+            new[] { instance, _sqlExpressionFactory.Fragment(targetDataType) },
             true,
             [true, false],
             typeof(string));

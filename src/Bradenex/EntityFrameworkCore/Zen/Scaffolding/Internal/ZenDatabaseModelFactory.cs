@@ -397,8 +397,7 @@ namespace Bradenex.EntityFrameworkCore.Zen.Scaffolding.Internal
         {
             // The same history-table name is also excluded on the client in GetIndexes. The two
             // places must agree.
-            string historyTableFilter = "TABLE_NAME <> '__EFHistory' ";
-            return historyTableFilter;
+            return "TABLE_NAME <> '__EFHistory' ";
         }
         internal void ApplyFilter(IEnumerable<string> filter, StringBuilder commandText, bool isFirstCondition = false)
         {
@@ -428,9 +427,8 @@ namespace Bradenex.EntityFrameworkCore.Zen.Scaffolding.Internal
             }
             else
             {
-                var quotedTables = tables.Select(x => { x = $"'{EscapeLiteral(x)}'"; return x; }).ToArray();
-                StringBuilder sb = new StringBuilder();
-                return sb.AppendJoin(",", quotedTables).ToString();
+                var quotedTables = tables.Select(x => $"'{EscapeLiteral(x)}'").ToArray();
+                return new StringBuilder().AppendJoin(",", quotedTables).ToString();
             }
         }
         /// <summary>
