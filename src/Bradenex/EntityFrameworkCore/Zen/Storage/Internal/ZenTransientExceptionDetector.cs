@@ -14,8 +14,8 @@ namespace Bradenex.EntityFrameworkCore.Zen.Storage.Internal
             // Socket error 10060 is a connection timeout and 10061 is a refused connection. Other
             // socket errors are not treated as transient.
             if (ex is SocketException socketException && (
-                socketException.ErrorCode == 10060 ||
-                socketException.ErrorCode == 10061))
+                socketException.ErrorCode == (int)SocketError.TimedOut ||
+                socketException.ErrorCode == (int)SocketError.ConnectionRefused))
             {
                 return true;
             }
