@@ -31,8 +31,8 @@ public static class ZenIndexExtensions
     /// Returns null when the annotation is absent, including after it was set to null.
     /// </summary>
     public static ConfigurationSource? GetIsPartialConfigurationSource(
-        [NotNull] this IConventionIndex property)
-        => property.FindAnnotation("Zen:Partial")?.GetConfigurationSource();
+        [NotNull] this IConventionIndex index)
+        => index.FindAnnotation("Zen:Partial")?.GetConfigurationSource();
 
     public static bool? IsNotModifiable(
           [NotNull] this IMutableIndex index)
@@ -50,6 +50,6 @@ public static class ZenIndexExtensions
       => index.SetOrRemoveAnnotation("Zen:Not Modifiable", value, fromDataAnnotation);
 
     public static ConfigurationSource? GetIsNotModifiableConfigurationSource(
-        [NotNull] this IConventionIndex property)
-        => property.FindAnnotation("Zen:Not Modifiable")?.GetConfigurationSource();
+        [NotNull] this IConventionIndex index)
+        => index.FindAnnotation("Zen:Not Modifiable")?.GetConfigurationSource();
 }
